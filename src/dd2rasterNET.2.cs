@@ -59,26 +59,6 @@ namespace dd2raster
         public string m_strDescription;
     }
 
-    public struct dd2rasterLayerInfo
-    {
-        /// <summary>
-        /// Holds the size of the struct, which the caller presumably sets, for example with
-        /// Marshal.SizeOf, so the native side can check the layout it receives.
-        /// </summary>
-        public int m_nStructSize;
-        /// <summary>
-        /// ByValTStr with SizeConst 0x100 marshals an inline fixed buffer of 256 characters
-        /// including the terminator, so longer names are truncated and the field layout must match
-        /// the native struct exactly.
-        /// </summary>
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst=0x100)]
-        public string m_strName;
-        public int m_isFrozen;
-        public int m_isLocked;
-        public int m_isOff;
-        public int m_isPlottable;
-    }
-
     public struct dd2rasterLayoutInfo
     {
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst=0x100)]
@@ -119,17 +99,6 @@ namespace dd2raster
         public int m_units;
     }
 
-    public struct dd2rasterLineTypeInfo
-    {
-        public int m_nStructSize;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst=0x100)]
-        public string m_strName;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst=0x100)]
-        public string m_strPattern;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst=0x100)]
-        public string m_strDescription;
-    }
-
     public struct dd2rasterStamp
     {
         public dd2rasterEnumStampMode m_enumStampMode;
@@ -157,20 +126,5 @@ namespace dd2raster
         /// fields breaks interop.
         /// </summary>
         public double m_fScale;
-    }
-
-    public struct dd2rasterTextstyleInfo
-    {
-        public int m_nStructSize;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst=0x100)]
-        public string m_strName;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst=0x100)]
-        public string m_strFontfile;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst=0x100)]
-        public string m_strFontname;
-        public double m_dXFactor;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst=0x100)]
-        public string m_strBigfontfile;
-        public double m_dAngle;
     }
 }

@@ -40,6 +40,70 @@ namespace dd2raster
     }
 
     /// <summary>
+    /// The conversion parameters, passed by reference to the native side, which reads
+    /// m_nStructSize first and refuses a struct of another size.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct structParams
+    {
+        public int m_nStructSize;
+
+        public double m_dWidth;
+        public double m_dHeight;
+        public int m_nResolution;                               ///< Dots per inch
+
+        public dd2rasterEnumOutputFormat m_enumOutputFormat;
+        public dd2rasterEnumOutputSize m_enumOutputSize;
+        public dd2rasterEnumOutputPaperSize m_enumOutputPaperSize;
+        public dd2rasterEnumSizeUnits m_enumSizeUnits;
+        public dd2rasterEnumColorDepth m_enumColorDepth;
+        public dd2rasterEnumColorMode m_enumColorMode;
+        public dd2rasterEnumCompression m_enumCompression;
+        public dd2rasterEnumRotation m_enumRotation;
+        public dd2rasterEnumZoomMode m_enumZoomMode;
+        public dd2rasterEnumLayoutConversionMode m_enumLayoutConversionMode;
+        public dd2rasterEnumMultiPageMode m_enumMultiPageMode;
+        public dd2rasterEnumVersion m_enumVersion;
+        public dd2rasterEnumPdfVersion m_enumPdfVersion;
+        public dd2rasterEnumUnits m_enumUnits;
+        public dd2rasterEnumSvgRasterImageType m_enumSvgRasterImageType;
+        public dd2rasterEnumLineCaps m_enumLineCaps;
+        public dd2rasterEnumAiVersion m_enumAiVersion;
+        public dd2rasterEnumColorToWidthMappingMode m_enumColorToWidthMappingMode;
+        public dd2rasterEnumConvertColorMode m_enumConvertColorMode;
+        public dd2rasterEnumInPdfInsertAs m_enumInPdfInsertAs;
+        public dd2rasterEnumInPdfPageSize m_enumInPdfPageSize;
+        public dd2rasterEnumInPdfScalling m_enumInPdfScalling;
+        public dd2rasterEnumPdfOutlineStructureSource m_enumPdfOutlineStructureSource;
+    }
+
+    /// <summary>
+    /// Holds the conversion parameters; the constructor sets the struct size the native side checks.
+    /// </summary>
+    public class dd2rasterParams
+    {
+        public structParams Parameters;
+
+        public dd2rasterParams()
+        {
+            Parameters.m_nStructSize = Marshal.SizeOf(typeof(structParams));
+        }
+    }
+
+    /// <summary>
+    /// Holds the preconversion parameters; the constructor sets the struct size the native side checks.
+    /// </summary>
+    public class dd2rasterPreconversionParams
+    {
+        public structPreconversionParams Parameters;
+
+        public dd2rasterPreconversionParams()
+        {
+            Parameters.m_nStructSize = Marshal.SizeOf(typeof(structPreconversionParams));
+        }
+    }
+
+    /// <summary>
     /// This struct has no string fields, so CharSet does not affect it. The five fields are four
     /// 4-byte bools followed by an enum, with no padding.
     /// </summary>
@@ -113,6 +177,10 @@ namespace dd2raster
 		/// </summary>
 		public int m_bActive;
 		public int m_bMemberOfXref;
+		public int m_isFrozen;
+		public int m_isLocked;
+		public int m_isOff;
+		public int m_isPlottable;
 	}
 
 	[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Unicode)]
@@ -125,6 +193,8 @@ namespace dd2raster
 
 		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=256)]
 		public string m_strDescription;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=0x100)]
+		public string m_strPattern;
 	}
 
 	[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Unicode)]
@@ -155,6 +225,13 @@ namespace dd2raster
 		public bool m_bVertical;
 		public bool m_bBackwards;
 		public bool m_bUpsideDown;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=0x100)]
+		public string m_strFontfile;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=0x100)]
+		public string m_strFontname;
+		public double m_dXFactor;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=0x100)]
+		public string m_strBigfontfile;
 	}
 
 	/// <summary>
