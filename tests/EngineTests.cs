@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using dd2raster;
 using Xunit;
 
@@ -12,6 +13,8 @@ namespace dd2raster.Tests
 	/// </summary>
 	public class EngineTest : IDisposable
 	{
+		public static readonly string Sample = Path.Combine(AppContext.BaseDirectory, "data", "sample.dxf");
+
 		public EngineTest()
 		{
 			Assert.Equal(0, dd2rasterNET.dd2rasterInit("", 1));
@@ -28,7 +31,9 @@ namespace dd2raster.Tests
 		[Fact]
 		public void EngineStopsAndStartsAgain()
 		{
+			Assert.Equal(0, dd2rasterNET.dd2rasterOpen(Sample));
 			Assert.Equal(0, dd2rasterNET.dd2rasterTerminate());
+			Assert.Equal(0, dd2rasterNET.dd2rasterGetLayoutCount());
 			Assert.Equal(0, dd2rasterNET.dd2rasterInit("", 0));
 		}
 
