@@ -1,12 +1,15 @@
 /* Plain stand-in for the native engine dd2rasterU.dll, which can't be had here. It renders
  * nothing: it follows the wrapper's marshalling exactly so that the library's calls can run.
  * Success is 0 and a failure its dd2rasterEnumError value. */
+#define _GNU_SOURCE
+#include <stdarg.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 
-enum { UNABLE_TO_OPEN_INPUT_FILE = 1, INVALID_PARAMETER = 110, ERROR_RECOVERY_FILE = 2003 };
+enum { UNABLE_TO_OPEN_INPUT_FILE = 1, ABORT = 103, UNABLE_TO_WRITE_TO_OUTPUT = 104, INVALID_PARAMETER = 110, ERROR_RECOVERY_FILE = 2003 };
+enum { LOADING, VECTORIZATION, RASTERIZATION, DIRECT_VECTORIZATION };
 
 /* structParams: int, two doubles, int, then 23 enums (4 bytes each). */
 typedef struct {
@@ -74,7 +77,32 @@ typedef struct {
 	int m_enumFixedDimension;
 } AutoSizeDetectInfo;
 
+/* dd2rasterImageInfo has no CharSet, so its strings are UTF-8 pointers; dd2rasterStamp's are LPWStr. */
+typedef struct { char *m_strTitle, *m_strArtist, *m_strCopyright, *m_strDescription; } ImageInfo;
+
+typedef struct {
+	int m_enumStampMode, m_enumStampType;
+	uint16_t *m_strText, *m_strFontName;
+	int m_nFontSize, m_enumStampRotation, m_nStampColor;
+	uint16_t *m_strDxfDwgFile, *m_strImageFile;
+	int m_enumStampPosition, m_nHorzPos, m_nVertPos;
+	double m_fScale;
+} Stamp;
+
+typedef struct {
+	int m_nStructSize, m_bApplyPreconversion, m_enumUseLayouts, m_bBorderlessConvertion;
+	int m_bAutofitInsertedPdfDwgDxf, m_bAutofitInsertedImages, m_bAutofitStamps, m_bImageMonochrome;
+	short m_nImageMonochromeLevel, m_nImageGrayscaleLevel;
+	int m_bFontMonochrome;
+	short m_nFontMonochromeLevel;
+	int m_bAutoExtractFonts, m_bAllowFontSubstitution, m_bAllowFixedSubstitution;
+	uint16_t m_cLastRegularFontCharRange;
+} PreconversionParams;
+
 typedef void (*ErrorCallback)(int errId, const char *text1, const char *text2, const char *text3);
+typedef void (*PhaseCallback)(int phaseId);
+typedef void (*ProgressCallback)(short progress);
+typedef int (*AbortCallback)(void);
 
 /* What the stand-in keeps of a DXF drawing: only what the Info structs carry. */
 typedef struct { char name[256]; int color, flags, lineweight, plottable; } Layer;
@@ -99,6 +127,18 @@ typedef struct {
 
 static Drawing *g_drawing;		/* opened with dd2rasterOpen */
 static ErrorCallback g_error;
+static PhaseCallback g_phase;
+static ProgressCallback g_progress;
+static AbortCallback g_abort;
+static int g_aborted;
+static char *g_buffer;			/* MemConvert's text, owned until the next conversion */
+
+/* The settings, each kept as the line that every output text names it with. */
+enum { PASSWORD, PASSWORDS_2004, FONTS_PATH, DEFAULT_FONT, DEFAULT_FONT_TTF, FONT_SUBSTITUTION_TABLE, XREF_PATH,
+	RECALCULATE_TEXT_WIDTH, IMAGE_INFO, STAMP, PRECONVERSION, PDF2DXF, SETTINGS };
+static const char *g_names[SETTINGS] = { "password", "passwords2004", "fontspath", "defaultfont", "defaultfontttf",
+	"fontsubstitutiontable", "xrefpath", "recalculatetextwidth", "imageinfo", "stamp", "preconversion", "pdf2dxf" };
+static char *g_setting[SETTINGS];
 
 #define ADD(a, n) ((a) = realloc((a), ((n) + 1) * sizeof *(a)), memset((a) + (n), 0, sizeof *(a)), (a) + (n)++)
 #define COPY(dst, src) snprintf((dst), sizeof (dst), "%s", (src))
@@ -143,6 +183,27 @@ static void to16(uint16_t *dst, const char *src, int n)
 		dst[i++] = c;
 	}
 	dst[i] = 0;
+}
+
+#define TEXT(s) ((s) ? (s) : "")
+
+static int set(int k, const char *format, ...)
+{
+	va_list ap;
+	va_start(ap, format);
+	free(g_setting[k]);
+	if (vasprintf(&g_setting[k], format, ap) < 0)
+		g_setting[k] = NULL;
+	va_end(ap);
+	return 0;
+}
+
+static int set16(int k, const uint16_t *value)
+{
+	char *s = to8(value);
+	set(k, "%s", s);
+	free(s);
+	return 0;
 }
 
 static int fail(int rc, const char *text)
@@ -438,7 +499,15 @@ int dd2rasterInit(const char *adinit, int useTrueTypeFonts)
 int dd2rasterTerminate(void)
 {
 	dd2rasterClose();
+	for (int k = 0; k < SETTINGS; k++)
+		free(g_setting[k]), g_setting[k] = NULL;
+	free(g_buffer);
+	g_buffer = NULL;
 	g_error = NULL;
+	g_phase = NULL;
+	g_progress = NULL;
+	g_abort = NULL;
+	g_aborted = 0;
 	return 0;
 }
 
@@ -466,8 +535,188 @@ int dd2rasterDetectSizeFromDrawing(Params *p, int i, const AutoSizeDetectInfo *a
 	return 0;
 }
 
-int dd2rasterSetErrorCallback(ErrorCallback e)
+int dd2rasterSetErrorCallback(ErrorCallback e) { g_error = e; return 0; }
+int dd2rasterSetPhaseCallback(PhaseCallback e) { g_phase = e; return 0; }
+int dd2rasterSetProgressCallback(ProgressCallback e) { g_progress = e; return 0; }
+int dd2rasterSetAbortCallback(AbortCallback e) { g_abort = e; return 0; }
+int dd2rasterIsAbort(void) { return g_aborted; }
+
+static void phase(int id)
 {
-	g_error = e;
+	if (g_phase)
+		g_phase(id);
+}
+
+/* One conversion, of the input file (loaded as dd2rasterOpen does) or else of layouts first to
+ * first+count-1 of the opened drawing. In place of a picture it writes a text of what it was
+ * given, to out or, without one, into g_buffer. */
+static int convert(const char *in, const char *out, const Params *p, int first, int count, int *length)
+{
+	const char *file = in ? in : TEXT(out);
+	Drawing *d = g_drawing;
+	g_aborted = 0;
+	free(g_buffer);
+	g_buffer = NULL;
+	if (length)
+		*length = 0;
+	if (p->m_nStructSize != sizeof *p)
+		return fail(INVALID_PARAMETER, file);
+	phase(LOADING);
+	if (in) {
+		int rc = load(in, 0, &d);
+		if (rc)
+			return fail(rc, in);
+	} else if (first < 0 || count < 1 || first + count > dd2rasterGetLayoutCount())
+		return fail(INVALID_PARAMETER, file);
+
+	int raster = p->m_enumOutputFormat < 10, rc = 0;
+	phase(raster ? VECTORIZATION : DIRECT_VECTORIZATION);
+	for (int step = 0; step <= 100 && !rc; step += 25) {
+		if (step == 75 && raster)
+			phase(RASTERIZATION);
+		if (g_abort && g_abort())
+			g_aborted = 1, rc = ABORT;
+		else if (g_progress)
+			g_progress(step);
+	}
+	char *text = NULL;
+	size_t size = 0;
+	if (!rc) {
+		FILE *f = open_memstream(&text, &size);
+		fprintf(f, "input=%s\n", d->file);
+		for (int i = first; i < first + count; i++) {
+			LayoutInfo l;
+			fill_layout(&l, d, i);
+			fprintf(f, "layout=%s extents=%g,%g,%g,%g paper=%gx%g\n", l.m_strName, l.m_lpfExtMin[0], l.m_lpfExtMin[1],
+				l.m_lpfExtMax[0], l.m_lpfExtMax[1], l.m_fPaperWidth, l.m_fPaperHeight);
+		}
+		fprintf(f, "format=%d width=%g height=%g units=%d resolution=%d colordepth=%d rotation=%d\n", p->m_enumOutputFormat,
+			p->m_dWidth, p->m_dHeight, p->m_enumSizeUnits, p->m_nResolution, p->m_enumColorDepth, p->m_enumRotation);
+		for (int k = 0; k < SETTINGS; k++)
+			if (g_setting[k])
+				fprintf(f, "%s=%s\n", g_names[k], g_setting[k]);
+		fclose(f);
+	}
+	if (in)
+		drop(d);
+	if (rc)
+		return fail(rc, file);
+	if (!out) {
+		g_buffer = text;
+		*length = size;
+		return 0;
+	}
+	FILE *f = fopen(out, "w");
+	rc = !f || fwrite(text, 1, size, f) != size;
+	if (f && fclose(f))
+		rc = 1;
+	free(text);
+	return rc ? fail(UNABLE_TO_WRITE_TO_OUTPUT, out) : 0;
+}
+
+int dd2rasterConvert(const uint16_t *input, const uint16_t *output, const Params *p)
+{
+	char *in = to8(input), *out = to8(output);
+	int rc = convert(in, out, p, 0, 1, NULL);
+	free(in);
+	free(out);
+	return rc;
+}
+
+void *dd2rasterMemConvert(const uint16_t *input, const Params *p, int *length, int *result)
+{
+	char *in = to8(input);
+	*result = convert(in, NULL, p, 0, 1, length);
+	free(in);
+	return g_buffer;
+}
+
+int dd2rasterConvertLayout(const uint16_t *output, const Params *p, int first, int count)
+{
+	char *out = to8(output);
+	int rc = convert(NULL, out, p, first, count, NULL);
+	free(out);
+	return rc;
+}
+
+void *dd2rasterMemConvertLayout(const Params *p, int first, int count, int *length, int *result)
+{
+	*result = convert(NULL, NULL, p, first, count, length);
+	return g_buffer;
+}
+
+int dd2rasterSetPassword(const uint16_t *s) { return set16(PASSWORD, s); }
+int dd2rasterSet2004Passwords(char **passwords, int count) { return set(PASSWORDS_2004, "%d", count); }
+int dd2rasterSetFontsPath(const uint16_t *s) { return set16(FONTS_PATH, s); }
+int dd2rasterSetDefaultFont(const uint16_t *s) { return set16(DEFAULT_FONT, s); }
+int dd2rasterSetDefaultFontTTF(const char *s) { return set(DEFAULT_FONT_TTF, "%s", TEXT(s)); }
+int dd2rasterSetFontSubstitutionTable(const char *s) { return set(FONT_SUBSTITUTION_TABLE, "%s", TEXT(s)); }
+int dd2rasterSetXrefPath(const uint16_t *s) { return set16(XREF_PATH, s); }
+int dd2rasterSetRecalculateTextWidth(int onOff) { return set(RECALCULATE_TEXT_WIDTH, "%d", onOff); }
+
+int dd2rasterSetImageInfo(const ImageInfo *i)
+{
+	return set(IMAGE_INFO, "%s|%s|%s|%s", TEXT(i->m_strTitle), TEXT(i->m_strArtist), TEXT(i->m_strCopyright),
+		TEXT(i->m_strDescription));
+}
+
+/* The marshaller frees what a pointer field holds on return, so the defaults are malloc'd and
+ * the strings it passed in are freed here. */
+int dd2rasterSetDefaultImageInfo(ImageInfo *i)
+{
+	free(i->m_strTitle); free(i->m_strArtist); free(i->m_strCopyright); free(i->m_strDescription);
+	*i = (ImageInfo){ strdup(""), strdup(""), strdup(""), strdup("") };
+	return 0;
+}
+
+int dd2rasterSetStamp(const Stamp *s)
+{
+	char *text = to8(s->m_strText), *font = to8(s->m_strFontName);
+	set(STAMP, "mode=%d type=%d text=%s font=%s size=%d position=%d,%d,%d scale=%g", s->m_enumStampMode, s->m_enumStampType,
+		text, font, s->m_nFontSize, s->m_enumStampPosition, s->m_nHorzPos, s->m_nVertPos, s->m_fScale);
+	free(text);
+	free(font);
+	return 0;
+}
+
+int dd2rasterSetDefaultStamp(Stamp *s)
+{
+	free(s->m_strText); free(s->m_strFontName); free(s->m_strDxfDwgFile); free(s->m_strImageFile);
+	*s = (Stamp){ 0, 0, calloc(1, 2), calloc(1, 2), 10, 0, 0, calloc(1, 2), calloc(1, 2), 3, 0, 0, 1 };
+	return 0;
+}
+
+int dd2rasterSetDefaultPreconversionPrams(PreconversionParams *p)
+{
+	if (p->m_nStructSize != sizeof *p)
+		return INVALID_PARAMETER;
+	*p = (PreconversionParams){ sizeof *p, 0, 0, 0, 1, 1, 1, 0, 128, 128, 0, 128, 1, 1, 0, 'z' };
+	return 0;
+}
+
+int dd2rasterApplyPreconversion(const PreconversionParams *p)
+{
+	if (p->m_nStructSize != sizeof *p)
+		return INVALID_PARAMETER;
+	free(g_setting[PRECONVERSION]);
+	g_setting[PRECONVERSION] = NULL;
+	if (p->m_bApplyPreconversion)
+		set(PRECONVERSION, "layouts=%d borderless=%d autofit=%d,%d,%d imagemonochrome=%d,%d,%d fontmonochrome=%d,%d "
+			"autoextractfonts=%d substitution=%d,%d lastregularfontchar=%d", p->m_enumUseLayouts, p->m_bBorderlessConvertion,
+			p->m_bAutofitInsertedPdfDwgDxf, p->m_bAutofitInsertedImages, p->m_bAutofitStamps, p->m_bImageMonochrome,
+			p->m_nImageMonochromeLevel, p->m_nImageGrayscaleLevel, p->m_bFontMonochrome, p->m_nFontMonochromeLevel,
+			p->m_bAutoExtractFonts, p->m_bAllowFontSubstitution, p->m_bAllowFixedSubstitution, p->m_cLastRegularFontCharRange);
+	return 0;
+}
+
+int dd2rasterSetPDF2DXF(Params *p, const char *outname)
+{
+	p->m_enumOutputFormat = 18;	/* dd2raster_Dxf */
+	return set(PDF2DXF, "%s", TEXT(outname));
+}
+
+int dd2rasterSetSVG2DWG(Params *p)
+{
+	p->m_enumOutputFormat = 17;	/* dd2raster_Dwg */
 	return 0;
 }

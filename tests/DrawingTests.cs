@@ -93,8 +93,7 @@ namespace dd2raster.Tests
 		[Fact]
 		public void DetectedSizeKeepsTheFixedWidth()
 		{
-			var p = new dd2rasterParams();
-			Assert.Equal(0, dd2rasterNET.dd2rasterSetDefaultParams(ref p));
+			var p = DefaultParams();
 			p.Parameters.m_dWidth = 1000;
 			var asd = new dd2rasterAutoSizeDetectInfo { m_enumFixedDimension = dd2rasterEnumFixedDimension.dd2rater_eDd2RasterFixedWidth };
 			Assert.Equal(0, dd2rasterNET.dd2rasterOpen(Sample));

@@ -20,6 +20,13 @@ namespace dd2raster.Tests
 			Assert.Equal(0, dd2rasterNET.dd2rasterInit("", 1));
 		}
 
+		public static dd2rasterParams DefaultParams()
+		{
+			var p = new dd2rasterParams();
+			Assert.Equal(0, dd2rasterNET.dd2rasterSetDefaultParams(ref p));
+			return p;
+		}
+
 		public void Dispose()
 		{
 			dd2rasterNET.dd2rasterTerminate();
@@ -40,8 +47,7 @@ namespace dd2raster.Tests
 		[Fact]
 		public void DefaultParamsAreAcceptedAndFilled()
 		{
-			var p = new dd2rasterParams();
-			Assert.Equal(0, dd2rasterNET.dd2rasterSetDefaultParams(ref p));
+			var p = DefaultParams();
 			Assert.Equal(96, p.Parameters.m_nResolution);
 			Assert.Equal(dd2rasterEnumColorDepth.dd2raster_24Bpp, p.Parameters.m_enumColorDepth);
 			Assert.Equal(dd2rasterEnumConvertColorMode.dd2rater_eConvertColorNone, p.Parameters.m_enumConvertColorMode);
