@@ -209,7 +209,7 @@ static int set16(int k, const uint16_t *value)
 static int fail(int rc, const char *text)
 {
 	if (g_error)
-		g_error(rc, text ? text : "", "", "");
+		g_error(rc, TEXT(text), "", "");
 	return rc;
 }
 
@@ -359,10 +359,16 @@ static int load(const char *name, int recover, Drawing **out)
 	return 0;
 }
 
-static int open_drawing(const char *name, int recover)
+int dd2rasterClose(void)
 {
 	drop(g_drawing);
 	g_drawing = NULL;
+	return 0;
+}
+
+static int open_drawing(const char *name, int recover)
+{
+	dd2rasterClose();
 	int rc = load(name, recover, &g_drawing);
 	return rc ? fail(rc, name) : 0;
 }
@@ -378,13 +384,6 @@ int dd2rasterOpen(const uint16_t *name)
 int dd2rasterOpenRecover(const char *name)
 {
 	return open_drawing(name, 1);
-}
-
-int dd2rasterClose(void)
-{
-	drop(g_drawing);
-	g_drawing = NULL;
-	return 0;
 }
 
 int dd2rasterGetLayoutCount(void) { return g_drawing ? 1 + g_drawing->npaper : 0; }
