@@ -140,11 +140,10 @@ namespace dd2raster
     }
 
 	/// <summary>
-	/// There is no CharSet here, so the default Ansi applies. ByValTStr then marshals m_strName as
-	/// 256 single-byte characters, not 256 UTF-16 characters as in dd2rasterLayerInfo. This changes
-	/// both the field offsets and the struct size.
+	/// CharSet.Unicode makes ByValTStr marshal m_strName as 256 UTF-16 characters, as in
+	/// dd2rasterLayerInfo and as the wide-character library lays it out.
 	/// </summary>
-	[StructLayout(LayoutKind.Sequential)]
+	[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Unicode)]
 	public struct dd2rasterBlockInfo
 	{
 		public int m_nStructSize;
@@ -235,10 +234,10 @@ namespace dd2raster
 	}
 
 	/// <summary>
-	/// As with dd2rasterBlockInfo, the default Ansi charset makes each of the five string fields
-	/// 256 bytes, not 256 chars.
+	/// As with dd2rasterBlockInfo, CharSet.Unicode makes each of the five string fields 256 UTF-16
+	/// characters, not 256 bytes.
 	/// </summary>
-	[StructLayout(LayoutKind.Sequential)]
+	[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Unicode)]
 	public struct dd2rasterAttributeInfo
 	{
 		public int m_nStructSize;
@@ -399,7 +398,7 @@ namespace dd2raster
 		public static extern int dd2rasterOpen([MarshalAs(UnmanagedType.LPWStr)] string strFilename);
 
 		[DllImport(DD2RASTER_LIB, CallingConvention = CallingConvention.Cdecl)]
-		public static extern int dd2rasterOpenRecover(string strFilename);
+		public static extern int dd2rasterOpenRecover([MarshalAs(UnmanagedType.LPWStr)] string strFilename);
 
 		[DllImport(DD2RASTER_LIB, CallingConvention = CallingConvention.Cdecl)]
 		public static extern int dd2rasterClose();

@@ -51,13 +51,13 @@ typedef struct {
 
 typedef struct {
 	int m_nStructSize;
-	char m_strName[256];
+	uint16_t m_strName[256];
 	double m_dXscale, m_dYscale;
 } BlockInfo;
 
 typedef struct {
 	int m_nStructSize;
-	char m_strName[256], m_strPrompt[256], m_strValue[256], m_strBlockname[256], m_strTag[256];
+	uint16_t m_strName[256], m_strPrompt[256], m_strValue[256], m_strBlockname[256], m_strTag[256];
 	int m_nVisibility;
 	double m_dRotation;
 } AttributeInfo;
@@ -366,25 +366,18 @@ int dd2rasterClose(void)
 	return 0;
 }
 
-static int open_drawing(const char *name, int recover)
+static int open_drawing(const uint16_t *name, int recover)
 {
 	dd2rasterClose();
-	int rc = load(name, recover, &g_drawing);
-	return rc ? fail(rc, name) : 0;
-}
-
-int dd2rasterOpen(const uint16_t *name)
-{
 	char *s = to8(name);
-	int rc = open_drawing(s, 0);
+	int rc = load(s, recover, &g_drawing);
+	rc = rc ? fail(rc, s) : 0;
 	free(s);
 	return rc;
 }
 
-int dd2rasterOpenRecover(const char *name)
-{
-	return open_drawing(name, 1);
-}
+int dd2rasterOpen(const uint16_t *name) { return open_drawing(name, 0); }
+int dd2rasterOpenRecover(const uint16_t *name) { return open_drawing(name, 1); }
 
 int dd2rasterGetLayoutCount(void) { return g_drawing ? 1 + g_drawing->npaper : 0; }
 int dd2rasterGetLayerCount(void) { return g_drawing ? g_drawing->nlayer : 0; }
@@ -469,7 +462,7 @@ int dd2rasterGetTextstyleInfo(TextstyleInfo *info, int i)
 int dd2rasterGetBlockInfo(BlockInfo *info, int i)
 {
 	CHECK_INDEX(i, dd2rasterGetBlockCount());
-	COPY(info->m_strName, g_drawing->block[i].name);
+	to16(info->m_strName, g_drawing->block[i].name, 256);
 	info->m_dXscale = g_drawing->block[i].xscale;
 	info->m_dYscale = g_drawing->block[i].yscale;
 	return 0;
@@ -479,11 +472,11 @@ int dd2rasterGetAttributeInfo(AttributeInfo *info, int i)
 {
 	CHECK_INDEX(i, dd2rasterGetAttributeCount());
 	const Attdef *a = &g_drawing->attdef[i];
-	COPY(info->m_strName, a->tag);
-	COPY(info->m_strTag, a->tag);
-	COPY(info->m_strPrompt, a->prompt);
-	COPY(info->m_strValue, a->value);
-	COPY(info->m_strBlockname, a->block);
+	to16(info->m_strName, a->tag, 256);
+	to16(info->m_strTag, a->tag, 256);
+	to16(info->m_strPrompt, a->prompt, 256);
+	to16(info->m_strValue, a->value, 256);
+	to16(info->m_strBlockname, a->block, 256);
 	info->m_nVisibility = !(a->flags & 1);
 	info->m_dRotation = a->rotation;
 	return 0;
