@@ -507,7 +507,7 @@ namespace dd2raster
 		static extern int SetPdf2Dxf(ref structParams p, string outname);
 
 		[DllImport(DD2RASTER_LIB, EntryPoint = "dd2rasterSetSVG2DWG", CallingConvention = CallingConvention.Cdecl)]
-		static extern int SetSvg2Dwgf(ref structParams p);
+		static extern int SetSvg2Dwg(ref structParams p);
 
 		/// <summary>
 		/// These static fields are the only managed references to the callbacks passed to native
@@ -567,7 +567,7 @@ namespace dd2raster
 
         public static int dd2rasterSetSVG2DWG(ref dd2rasterParams p)
         {
-            return SetSvg2Dwgf(ref p.Parameters);
+            return SetSvg2Dwg(ref p.Parameters);
         }
 	}
 
