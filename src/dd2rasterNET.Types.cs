@@ -21,8 +21,8 @@ namespace dd2raster
         /// Several members share numeric values because each format reads only its own group, so
         /// switch or Enum.ToString on a value such as 0 cannot tell which name was meant.
         /// </summary>
-        dd2raster_Dwf_v55 = 0x37,
-        dd2raster_Dwf_v42 = 0x2a,
+        dd2raster_Dwf_v55 = 55,
+        dd2raster_Dwf_v42 = 42,
         dd2raster_Dwf_v60 = 60,
         dd2raster_Emf_EmfPlusDual = 0,
         dd2raster_Emf_EmfPlusOnly = 1,
@@ -61,7 +61,7 @@ namespace dd2raster
 
     public struct dd2rasterLayoutInfo
     {
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst=0x100)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst=256)]
         public string m_strName;
         public dd2rasterEnumLayoutType m_enumType;
         public int m_nId;

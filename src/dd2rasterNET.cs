@@ -192,7 +192,7 @@ namespace dd2raster
 
 		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=256)]
 		public string m_strDescription;
-		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=0x100)]
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=256)]
 		public string m_strPattern;
 	}
 
@@ -224,12 +224,12 @@ namespace dd2raster
 		public bool m_bVertical;
 		public bool m_bBackwards;
 		public bool m_bUpsideDown;
-		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=0x100)]
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=256)]
 		public string m_strFontfile;
-		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=0x100)]
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=256)]
 		public string m_strFontname;
 		public double m_dXFactor;
-		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=0x100)]
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=256)]
 		public string m_strBigfontfile;
 	}
 
